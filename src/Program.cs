@@ -19,7 +19,7 @@ namespace DranoTra
             if (s != null)
             {
                 // The typed text is read only to wait for Enter; any input becomes a button press.
-                string ulaz = Console.ReadLine();
+                Console.ReadLine();
                 return new PortValue(s.input_port, "Dugme");
             }
 
