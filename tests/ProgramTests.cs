@@ -48,7 +48,7 @@ namespace DranoTra.Tests
         }
 
         [Fact]
-        public void PressesInRedOrAtTheEndOfGreenDoNotCount()
+        public void PressesInRedOrAtTheStartOfGreenDoNotCount()
         {
             string[] rows = Run("step\nstep\ni\n\nstep\nstep\nstep\nstep\ni\n\nrun\n");
             Assert.Equal(new[] { "20,ZELENO", "35,ZUTO" }, rows[3..5]);
